@@ -160,6 +160,8 @@ public class BattleManager : MonoBehaviour
 
         // 4. ЗАПУСК МОЗГА
         currentChar.RestoreEnergy();
+        if (currentChar.Brain is PlayerBrain) OnPlayerTurnStart?.Invoke();
+        else OnEnemyTurnStart?.Invoke();
         if (currentChar.Brain != null)
         {
             StartCoroutine(currentChar.Brain.ExecuteTurn(currentChar, this));
@@ -320,7 +322,7 @@ public class BattleManager : MonoBehaviour
         }
     }
 
-    private void OnCardUsed(Card card)
+    public void OnCardUsed(Card card)
     {
         OnCardPlayed?.Invoke(card);
     }

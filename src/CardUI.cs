@@ -154,6 +154,7 @@ public class CardUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, 
 
             Character[] targetsArray = new Character[] { target };
             _cardData.Play(_caster, targetsArray);
+            battle.OnCardUsed(_cardData);
 
             Debug.Log($"Карта {_cardData.CardName} активирована!");
         }

@@ -123,10 +123,10 @@ public class LanguageText : MonoBehaviour
 }
 
 [System.Serializable]
-public class LocalizedString
+public class LanguageData
 {
     [Tooltip("Код языка, например: en, ru, fr")]
-    public string languageCode = "en";
+    public string code = "en";
 
     [TextArea(3, 5)]
     public string text = "";

@@ -26,5 +26,9 @@ public class Weapon : PlayableCard
         caster.SpendEnergy(StaminaCost);
     }
 
-    public virtual void Damage(Character caster, Character target) { }
+    public virtual void Damage(Character caster, Character target)
+    {
+        int damage = DamageDice.Roll() + caster.Stats.GetStat(DamageModifier);
+        target.TakeDamage(damage, DamageType);
+    }
 }

@@ -1,0 +1,7 @@
+/// <summary>The Loading scene (composed by its own issue).</summary>
+public static class LoadingScene
+{
+    public static void Build()
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>The Novella scene (composed by its own issue).</summary>
+public static class NovellaScene
+{
+    public static void Build()
+    {
+    }
+}

@@ -1,0 +1,4 @@
+public interface IYarnCommandProvider
+{
+    void RegisterCommands(IYarnCommandRegistrar registrar);
+}

@@ -1,0 +1,4 @@
+public interface IYarnCommandRegistrar
+{
+    bool TryRegisterCommand(string commandName, System.Delegate handler);
+}

@@ -1,0 +1,9 @@
+public enum StatType
+{
+    Health,
+    Energy,
+    Strength,
+    Dexterity,
+    PhysicalResist,
+    MagicResist
+}

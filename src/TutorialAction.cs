@@ -1,0 +1,9 @@
+public enum TutorialAction
+{
+    None,
+    PlayerTurnStart,
+    EnemyTurnStart,
+    TurnEnd,
+    EndTurnButton,
+    CardPlayed
+}
