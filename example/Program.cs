@@ -10,9 +10,12 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        Application.persistentDataPath = args.Length > 0
-            ? args[0]
-            : Path.Combine(Path.GetTempPath(), "game-example-" + Environment.ProcessId);
+        // --scene NAME boots into that scene instead of the main menu; any other argument is the data folder.
+        int scene = Array.IndexOf(args, "--scene");
+        if (scene >= 0 && scene + 1 < args.Length)
+            BootstrapScene.NextScene = args[scene + 1];
+        string folder = Array.Find(args, a => !a.StartsWith("--") && (scene < 0 || a != args[scene + 1]));
+        Application.persistentDataPath = folder ?? Path.Combine(Path.GetTempPath(), "game-example-" + Environment.ProcessId);
         Directory.CreateDirectory(Application.persistentDataPath);
 
         Scenes.RegisterAll();

@@ -7,6 +7,8 @@ using UnityEngine;
 /// </summary>
 public static class BootstrapScene
 {
+    public static string NextScene = "MainMenu";
+
     public static readonly string[] Music = { "music_MainMenuTheme_2", "music_MainMenuTheme" };
     public static readonly string[] Effects = { "sfx_door_close", "sfx_dangeon_steps", "sfx_evil_laughter" };
 
@@ -33,7 +35,7 @@ public static class BootstrapScene
             "_fadeScreen", fadeScreen,
             "_audioManager", audioManager,
             "_languageManager", language,
-            "_nextSceneName", "MainMenu");
+            "_nextSceneName", NextScene);
     }
 
     private static SoundData Sound(string name) => new SoundData { name = name, clip = new AudioClip(name) };

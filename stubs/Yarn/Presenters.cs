@@ -59,7 +59,7 @@ namespace Yarn.Unity
     public class LinePresenter : DialoguePresenterBase
     {
         [SerializeField]
-        private TextMeshProUGUI lineText;
+        private TextMeshProUGUI lineText = null;
 
         public bool autoAdvance;
         public float autoAdvanceDelay = 1f;
