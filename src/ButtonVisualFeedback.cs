@@ -24,17 +24,6 @@ public class ButtonVisualFeedback : MonoBehaviour, IPointerEnterHandler, IPointe
         }
     }
 
-    private void OnDisable()
-    {
-        // A hidden button gets no exit event, so the label is restored here.
-        if (_isHovered)
-        {
-            _isHovered = false;
-            if (_label != null)
-                _label.text = _originalText;
-        }
-    }
-
     public void OnPointerEnter(PointerEventData eventData)
     {
         if (_label == null || _isHovered)

@@ -172,8 +172,7 @@ public class DialogueController : MonoBehaviour
     {
         if (dialogLines.Count > 0)
         {
-            // Shows line 0 without advancing _currentLineIndex, so the first NextLine shows line 0
-            // again.
+            _currentLineIndex = 0;
             var currentLine = dialogLines[0];
             
             // Скрываем все спрайты персонажей, затем показываем нужный

@@ -15,7 +15,7 @@ public class Item : PlayableCard
     private void Use(Character caster)
     {
         // Energy is spent without checking CanPlay; callers must check it first.
-        caster.Stats.SubtractCurrentEnergy(StaminaCost);
+        caster.SpendEnergy(StaminaCost);
         UseEffect(caster);
     }
 

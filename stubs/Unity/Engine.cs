@@ -203,9 +203,15 @@ namespace UnityEngine
 
         public static T Get<T>(object target, string fieldName) => (T)FindField(target.GetType(), fieldName).GetValue(target);
 
-        /// <summary>A live object of the loaded scenes by name, active ones first.</summary>
-        public static GameObject Find(string name) =>
-            Live().Where(go => go.name == name).OrderBy(go => go.activeInHierarchy ? 0 : 1).FirstOrDefault();
+        /// <summary>A live object of the loaded scenes by name, active ones first; "NAME#N" is the N-th active
+        /// one of several of that name (e.g. instantiated clones), as the pointer picks one of them on screen.</summary>
+        public static GameObject Find(string name)
+        {
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) && n > 0 && !Live().Any(go => go.name == name))
+                return Live().Where(go => go.name == name.Substring(0, hash) && go.activeInHierarchy).Skip(n - 1).FirstOrDefault();
+            return Live().Where(go => go.name == name).OrderBy(go => go.activeInHierarchy ? 0 : 1).FirstOrDefault();
+        }
 
         public static void PressKey(KeyCode key) => _pendingKeys.Add(key);
 
