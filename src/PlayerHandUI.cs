@@ -23,11 +23,6 @@ public class PlayerHandUI : MonoBehaviour
             return;
         }
 
-        if (_container == null)
-        {
-            _container = transform;
-        }
-
         _character.OnDeckChanged += Rebuild;
         Rebuild();
     }
@@ -47,9 +42,6 @@ public class PlayerHandUI : MonoBehaviour
 
         foreach (PlayableCard card in _character.CombatDeck)
         {
-            if (card == null)
-                continue;
-
             CardUI view = Instantiate(_cardPrefab, _container, false);
             view.Setup(card, _character);
             _cardViews.Add(view);

@@ -139,8 +139,9 @@ public class CardTests : GameTest
         var custom = Cards.Asset<CustomItem>("Elixir", "_staminaCost", 1, "_canHeal", true, "_healAmount", 4, "_canRestoreStamina", true, "_staminaRestoreAmount", 1);
         var effect = Cards.Asset<EffectItem>("Charm", "_staminaCost", 1);
         Character hero = Compose(() => Cards.Fighter("Hero", new Stats(20, 4, 0, 0, 0, 0), null, new PlayableCard[0], mana, custom, effect));
-        int deckChanges = 0;
+        int deckChanges = 0, shownEnergy = -1;
         hero.OnDeckChanged += () => deckChanges++;
+        hero.OnEnergyChanged += (_, energy) => shownEnergy = energy;
         hero.TakeDamage(10, DamageType.Pure);
         hero.SpendEnergy(4);
 
@@ -149,7 +150,7 @@ public class CardTests : GameTest
         custom.Play(hero, new Character[0]);
         Assert.Equal((14, 2), (hero.Stats.CurrentHealth, hero.Stats.CurrentEnergy));
         effect.Play(hero, new Character[0]);
-        Assert.Equal(1, hero.Stats.CurrentEnergy);
+        Assert.Equal((1, 1), (hero.Stats.CurrentEnergy, shownEnergy));
 
         Assert.Empty(hero.Items);
         Assert.Empty(hero.CombatDeck);

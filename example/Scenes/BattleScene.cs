@@ -11,7 +11,7 @@ public static class BattleScene
 {
     public static void Build()
     {
-        // As a fixed seed in the editor would: the dice fall the same however the scene is reached.
+        // The host fixes the dice, so the battle plays the same however the scene is reached (the sample input counts on it).
         Random.InitState(6);
 
         var battleObject = Kit.Obj("BattleManager");
