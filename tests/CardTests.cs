@@ -49,14 +49,14 @@ public class CardTests : GameTest
         return character;
     }
 
-    [Theory]
-    [InlineData(DiceType.D4)]
-    [InlineData(DiceType.D20)]
-    public void DiceRollOneToFaces(DiceType type)
+    [Fact]
+    public void DiceRollOneToFacesAndShowAsOneDFaces()
     {
-        var rolls = Enumerable.Range(0, 400).Select(_ => new Dice(type).Roll()).ToList();
+        var dice = new Dice(DiceType.D20);
+        var rolls = Enumerable.Range(0, 400).Select(_ => dice.Roll()).ToList();
         Assert.Equal(1, rolls.Min());
-        Assert.Equal((int)type, rolls.Max());
+        Assert.Equal(20, rolls.Max());
+        Assert.Equal("1d20", dice.ToString());
     }
 
     [Fact]

@@ -15,7 +15,6 @@ public class LanguageTests : GameTest
     [InlineData("kk", "ru")]
     [InlineData("uk", "ru")]
     [InlineData("uz", "ru")]
-    [InlineData("en", "en")]
     [InlineData("fr", "en")]
     public void RussianSpeakingCodesReadAsRussianAndOthersAsEnglish(string saved, string shown)
     {

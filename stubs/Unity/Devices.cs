@@ -30,7 +30,6 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public bool loop { get; set; }
         public bool isPlaying { get; private set; }
 
         public void Play()
@@ -71,9 +70,10 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
+        private const float pixelWidth = 1920f;
+        private const float pixelHeight = 1080f;
+
         public float orthographicSize { get; set; } = 5f;
-        public float pixelWidth { get; set; } = 1920f;
-        public float pixelHeight { get; set; } = 1080f;
 
         public static Camera main => Object.FindObjectOfType<Camera>();
 

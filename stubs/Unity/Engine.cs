@@ -201,8 +201,6 @@ namespace UnityEngine
             }
         }
 
-        public static T Get<T>(object target, string fieldName) => (T)FindField(target.GetType(), fieldName).GetValue(target);
-
         /// <summary>A live object of the loaded scenes by name, active ones first; "NAME#N" is the N-th active
         /// one of several of that name (e.g. instantiated clones), as the pointer picks one of them on screen.</summary>
         public static GameObject Find(string name)
@@ -719,9 +717,7 @@ namespace UnityEngine
 
     public sealed class SceneData
     {
-        private static int _nextHandle;
         internal readonly string name;
-        internal readonly int handle = ++_nextHandle;
         internal bool loaded = true;
 
         internal SceneData(string name) { this.name = name; }
@@ -737,8 +733,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { _data = data; }
 
         public string name => _data?.name;
-        public int handle => _data?.handle ?? 0;
-        public bool isLoaded => _data != null && _data.loaded;
         public bool IsValid() => _data != null;
 
         public override string ToString() => name;

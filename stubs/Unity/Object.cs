@@ -21,8 +21,6 @@ namespace UnityEngine
             set => _name = value ?? string.Empty;
         }
 
-        public int GetInstanceID() => _id;
-
         public override string ToString() => $"{name} ({GetType().Name})";
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && _destroyed;
@@ -159,15 +157,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T found = t.gameObject.GetComponent<T>();
-                if (found != null) return found;
-            }
-            return default;
-        }
     }
 
     public class Component : Object
@@ -187,7 +176,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -217,7 +205,6 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
 
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class ScriptableObject : Object
@@ -315,11 +302,7 @@ namespace UnityEngine
         }
     }
 
-    public class RectTransform : Transform
-    {
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = value; }
-        public Vector2 sizeDelta { get; set; }
-    }
+    public class RectTransform : Transform { }
 
     public sealed class Coroutine
     {

@@ -176,7 +176,7 @@ namespace Yarn.Unity
                 var provider = lineProvider != null ? lineProvider : GetComponent<LineProviderBehaviour>();
                 LocalizedLine line = provider != null
                     ? provider.GetLocalizedLine(statement.Text, statement.Tags)
-                    : new LocalizedLine { Text = statement.Text, TextWithoutCharacterName = statement.Text, RawText = statement.Text, Metadata = statement.Tags };
+                    : new LocalizedLine { Text = statement.Text, Metadata = statement.Tags };
                 currentLine = new LineState();
                 var token = new LineCancellationToken(currentLine);
                 yield return WaitForPresenters(p => p.RunLineAsync(line, token));

@@ -57,12 +57,6 @@ namespace Yarn.Unity
 
         private readonly Dictionary<string, ReplacementMarkupHandler> markerProcessors = new Dictionary<string, ReplacementMarkupHandler>(StringComparer.Ordinal);
 
-        public string LocaleCode
-        {
-            get => string.IsNullOrEmpty(localeCode) ? "en" : localeCode;
-            set => localeCode = value;
-        }
-
         /// <summary>Registering a name again replaces its processor.</summary>
         public void RegisterMarkerProcessor(string attributeName, ReplacementMarkupHandler markerProcessor)
         {
@@ -112,12 +106,9 @@ namespace Yarn.Unity
 
             return new LocalizedLine
             {
-                RawText = rawText,
                 CharacterName = characterName,
-                TextWithoutCharacterName = text,
                 Text = characterName != null ? characterName + ": " + text : text,
                 Metadata = metadata ?? Array.Empty<string>(),
-                Attributes = attributes,
             };
         }
 
@@ -183,7 +174,7 @@ namespace Yarn.Unity
             var childBuilder = new StringBuilder(inner);
             try
             {
-                processor.ProcessReplacementMarker(new MarkupAttribute(position, inner.Length, markerName), childBuilder, childAttributes, LocaleCode);
+                processor.ProcessReplacementMarker(new MarkupAttribute(position, inner.Length, markerName), childBuilder, childAttributes, localeCode);
                 return childBuilder.ToString();
             }
             catch (Exception exception)

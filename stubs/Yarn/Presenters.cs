@@ -13,14 +13,10 @@ namespace Yarn.Unity
     {
         /// <summary>The line as shown: "Speaker: text" (markers applied), or just the text.</summary>
         public string Text { get; set; }
-        public string TextWithoutCharacterName { get; set; }
         /// <summary>The speaker before ':' or null.</summary>
         public string CharacterName { get; set; }
         /// <summary>The line's #tags, without '#'.</summary>
         public string[] Metadata { get; set; }
-        /// <summary>The source line without its tags, before markup.</summary>
-        public string RawText { get; set; }
-        public List<MarkupAttribute> Attributes { get; set; }
 
         public override string ToString() => Text;
     }

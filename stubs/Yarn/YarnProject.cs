@@ -30,14 +30,10 @@ namespace Yarn.Unity
             return project;
         }
 
-        public string[] NodeNames => nodes.Keys.ToArray();
-
-        public bool HasNode(string nodeName) => nodeName != null && nodes.ContainsKey(nodeName);
-
-        internal YarnNode GetNode(string nodeName) => HasNode(nodeName) ? nodes[nodeName] : null;
+        internal YarnNode GetNode(string nodeName) => nodeName != null && nodes.TryGetValue(nodeName, out var node) ? node : null;
 
         /// <summary>Adds the nodes of one .yarn text. A node whose title is taken is dropped with an error.</summary>
-        public void AddSource(string yarnText)
+        private void AddSource(string yarnText)
         {
             var lines = (yarnText ?? string.Empty).Replace("\r\n", "\n").Split('\n');
             int i = 0;
