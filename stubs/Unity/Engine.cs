@@ -166,14 +166,7 @@ namespace UnityEngine
         /// <summary>Sets a field (serialized or not, of any access, in base classes too) by name, as a scene file would.</summary>
         public static void Set(object target, string fieldName, object value)
         {
-            FieldInfo field = FindField(target.GetType(), fieldName);
-            if (value != null && field.FieldType.IsArray && value is Array source && !field.FieldType.IsInstanceOfType(value))
-            {
-                Array converted = Array.CreateInstance(field.FieldType.GetElementType(), source.Length);
-                Array.Copy(source, converted, source.Length);
-                value = converted;
-            }
-            field.SetValue(target, value);
+            FindField(target.GetType(), fieldName).SetValue(target, value);
         }
 
         /// <summary>Appends an element to a serialized array or list field whose element type the host cannot name
