@@ -87,9 +87,7 @@ namespace UnityEngine
             go._isAsset = true;
             go._scene = null;
             go._wasActive = false;
-            if (components.Contains(typeof(RectTransform)))
-                go.AddComponent<RectTransform>();
-            foreach (Type type in components.Where(c => c != typeof(RectTransform)))
+            foreach (Type type in components)
                 go.AddComponent(type);
             return go;
         }
