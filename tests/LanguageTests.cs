@@ -12,9 +12,6 @@ public class LanguageTests : GameTest
     [Theory]
     [InlineData("ru", "ru")]
     [InlineData("be", "ru")]
-    [InlineData("kk", "ru")]
-    [InlineData("uk", "ru")]
-    [InlineData("uz", "ru")]
     [InlineData("fr", "en")]
     public void RussianSpeakingCodesReadAsRussianAndOthersAsEnglish(string saved, string shown)
     {

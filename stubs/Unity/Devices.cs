@@ -17,12 +17,6 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
-        public AnimationClip(string name, float length)
-        {
-            this.name = name;
-            this.length = length;
-        }
-
         public float length { get; }
     }
 
@@ -52,18 +46,11 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        public int currentStateHash { get; private set; }
-        public float normalizedTime { get; private set; }
-
         public static int StringToHash(string name) => name?.GetHashCode() ?? 0;
 
-        public void Rebind() => normalizedTime = 0f;
+        public void Rebind() { }
 
-        public void Play(int stateNameHash, int layer, float normalizedTime)
-        {
-            currentStateHash = stateNameHash;
-            this.normalizedTime = normalizedTime;
-        }
+        public void Play(int stateNameHash, int layer, float normalizedTime) { }
 
         public void Update(float deltaTime) { }
     }

@@ -725,8 +725,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => _data?.name;
         public bool IsValid() => _data != null;
-
-        public override string ToString() => name;
     }
 
     public static class SceneManager

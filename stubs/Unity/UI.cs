@@ -30,7 +30,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
 
         public void Invoke(T0 arg0)
         {
@@ -46,7 +45,7 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton { Left, Right, Middle }
 
-        public InputButton button { get; set; } = InputButton.Left;
+        public InputButton button { get; } = InputButton.Left;
     }
 
     public interface IPointerClickHandler

@@ -22,8 +22,6 @@ namespace Yarn.Markup
         public int Position { get; }
         public int Length { get; }
         public string Name { get; }
-
-        public override string ToString() => $"[{Name}] at {Position}, length {Length}";
     }
 }
 
@@ -31,13 +29,7 @@ namespace Yarn.Unity
 {
     public struct ReplacementMarkerResult
     {
-        public ReplacementMarkerResult(int invisibleCharacters)
-        {
-            InvisibleCharacters = invisibleCharacters;
-        }
-
-        /// <summary>How many characters the handler added that are not shown (e.g. rich-text tags).</summary>
-        public int InvisibleCharacters { get; }
+        public ReplacementMarkerResult(int invisibleCharacters) { }
     }
 
     /// <summary>Rewrites the text of a marker; registered on a LineProviderBehaviour by name.</summary>
@@ -100,19 +92,18 @@ namespace Yarn.Unity
                 }
             }
 
-            var attributes = new List<MarkupAttribute>();
             int index = 0;
-            string text = ProcessMarkup(body, ref index, null, attributes);
+            string text = ProcessMarkup(body, ref index, null, null);
 
             return new LocalizedLine
             {
-                CharacterName = characterName,
                 Text = characterName != null ? characterName + ": " + text : text,
                 Metadata = metadata ?? Array.Empty<string>(),
             };
         }
 
-        // Reads text from index until [/closingName] (or the end), replacing nested markers.
+        // Reads text from index until [/closingName] (or the end), replacing nested markers; the
+        // markers found are added to attributes, which an enclosing marker's processor is handed.
         private string ProcessMarkup(string source, ref int index, string closingName, List<MarkupAttribute> attributes)
         {
             var builder = new StringBuilder();
@@ -154,10 +145,10 @@ namespace Yarn.Unity
                 var childAttributes = new List<MarkupAttribute>();
                 string inner = ProcessMarkup(source, ref index, markerName, childAttributes);
                 builder.Append(ApplyMarker(markerName, start, inner, childAttributes));
-                attributes.Add(new MarkupAttribute(start, builder.Length - start, markerName));
+                attributes?.Add(new MarkupAttribute(start, builder.Length - start, markerName));
                 foreach (var child in childAttributes)
                 {
-                    attributes.Add(new MarkupAttribute(child.Position + start, child.Length, child.Name));
+                    attributes?.Add(new MarkupAttribute(child.Position + start, child.Length, child.Name));
                 }
             }
 

@@ -13,12 +13,8 @@ namespace Yarn.Unity
     {
         /// <summary>The line as shown: "Speaker: text" (markers applied), or just the text.</summary>
         public string Text { get; set; }
-        /// <summary>The speaker before ':' or null.</summary>
-        public string CharacterName { get; set; }
         /// <summary>The line's #tags, without '#'.</summary>
         public string[] Metadata { get; set; }
-
-        public override string ToString() => Text;
     }
 
     /// <summary>Shared by the presenters of one line; the runner flips it when the line is advanced.</summary>

@@ -1,18 +1,13 @@
 // Stand-in for Yarn Spinner for Unity, written for this project's headless build.
-// YarnTask: a single-threaded awaitable. Continuations run synchronously, on the caller's
-// thread, the moment the task completes; nothing ever goes to the thread pool.
+// YarnTask: a single-threaded task that the runner polls; usable as an async return type.
 using System;
-using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System.Runtime.ExceptionServices;
 
 namespace Yarn.Unity
 {
     [AsyncMethodBuilder(typeof(YarnTaskMethodBuilder))]
     public sealed class YarnTask
     {
-        private List<Action> continuations;
-
         internal YarnTask() { }
 
         public static YarnTask CompletedTask
@@ -29,8 +24,6 @@ namespace Yarn.Unity
         public bool IsFaulted => Exception != null;
         public Exception Exception { get; private set; }
 
-        public YarnTaskAwaiter GetAwaiter() => new YarnTaskAwaiter(this);
-
         internal void SetResult() => Complete(null);
 
         internal void SetException(Exception exception) => Complete(exception ?? new Exception("YarnTask failed"));
@@ -44,47 +37,7 @@ namespace Yarn.Unity
 
             Exception = exception;
             IsCompleted = true;
-            var pending = continuations;
-            continuations = null;
-            if (pending != null)
-            {
-                foreach (var continuation in pending)
-                {
-                    continuation();
-                }
-            }
         }
-
-        internal void OnCompleted(Action continuation)
-        {
-            if (IsCompleted)
-            {
-                continuation();
-                return;
-            }
-
-            (continuations ??= new List<Action>()).Add(continuation);
-        }
-
-        internal void ThrowIfFaulted()
-        {
-            if (Exception != null)
-            {
-                ExceptionDispatchInfo.Capture(Exception).Throw();
-            }
-        }
-    }
-
-    public readonly struct YarnTaskAwaiter : ICriticalNotifyCompletion
-    {
-        private readonly YarnTask task;
-
-        internal YarnTaskAwaiter(YarnTask task) { this.task = task; }
-
-        public bool IsCompleted => task.IsCompleted;
-        public void GetResult() => task.ThrowIfFaulted();
-        public void OnCompleted(Action continuation) => task.OnCompleted(continuation);
-        public void UnsafeOnCompleted(Action continuation) => task.OnCompleted(continuation);
     }
 
     /// <summary>Lets a method be declared <c>async YarnTask</c>.</summary>
