@@ -33,6 +33,7 @@ public class BattleManager : MonoBehaviour
     [Header("Режим обучения")]
     [SerializeField] private bool _tutorialMode = false;
     private bool _waitingForTutorial = false;
+    private bool _turnHeld = false;
 
     public event Action BattleWon;
     public event Action BattleLost;
@@ -60,6 +61,11 @@ public class BattleManager : MonoBehaviour
     public void ResumeBattle()
     {
         _waitingForTutorial = false;
+        if (_turnHeld)
+        {
+            _turnHeld = false;
+            StartNextTurn();
+        }
     }
 
     [SerializeField] private bool startOnSceneLoad;
@@ -123,8 +129,8 @@ public class BattleManager : MonoBehaviour
 
     private void StartNextTurn()
     {
-        // While paused, the turn is not started; resuming alone does not restart it.
-        if (_waitingForTutorial) return; // Ждем закрытия ТВ анимации перед переходом хода
+        // While paused, the turn is held back until ResumeBattle starts it.
+        if (_waitingForTutorial) { _turnHeld = true; return; } // Ждем закрытия ТВ анимации перед переходом хода
 
         if (CheckBattleResults()) return; // Если бой кончился - выходим
 

@@ -242,7 +242,7 @@ public class BattleTests : DialogueTest
     }
 
     [Fact]
-    public void TutorialAdvancesByNextByTheAwaitedActionAndByDelayWhileTheBattleWaits()
+    public void TutorialAdvancesByNextByTheAwaitedActionAndByDelayWhileTheBattleWaitsThenTheHeldTurnStarts()
     {
         TutorialManager tutorial = null;
         GameObject panel = null;
@@ -278,6 +278,11 @@ public class BattleTests : DialogueTest
         Assert.DoesNotContain("думает", Log.ToString());
         Engine.RunSeconds(0.2f);
         Assert.False(panel.activeSelf || tutorial.enabled);
+        Assert.Equal("enemy Zombie", Events.Last());
+        Assert.Contains("думает", Log.ToString());
+
+        Battle.ResumeBattle();
+        Assert.Equal(1, Events.Count(e => e == "enemy Zombie"));
     }
 
     private Image Intro(bool withTrigger)
