@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -11,6 +12,40 @@ public static class BattleScene
 {
     public static void Build()
     {
+        Parts parts = Compose();
+        var spawner = Kit.Add<EnemySpawner>(Kit.Obj("EnemySpawner"), "_enemyPrefabs", new List<GameObject> { parts.Zombie });
+        var boss = Kit.Image("Boss", parts.Canvas.transform, Kit.Sprite("evvalix_boss"));
+        Kit.Set(parts.Battle,
+            "startOnSceneLoad", false,
+            // The victory panel comes after the outro dialogue, which its controller shows.
+            "useDefaultVictoryFlow", false);
+
+        GameObject intro = Kit.Obj("Battle Intro");
+        Kit.Add<Evvalix_BattleIntroDialogueController>(intro,
+            "battleManager", parts.Battle,
+            "enemySpawner", spawner,
+            "dialogueTrigger", Kit.Add<DialogueTrigger>(intro, "nodeName", "BattleIntro"),
+            "bossImage", boss,
+            "hudObjectsToHide", parts.Hud);
+
+        GameObject outro = Kit.Obj("Battle Victory");
+        Kit.Add<Evvalix_BattleVictoryDialogueController>(outro,
+            "battleManager", parts.Battle,
+            "dialogueTrigger", Kit.Add<DialogueTrigger>(outro, "nodeName", "BattleVictory"),
+            "victoryPanel", parts.VictoryPanel,
+            "hudObjectsToHide", new List<GameObject>(parts.Hud));
+    }
+
+    /// <summary>What the battle scenes share: the player as above (with any more items), the zombie prefab, the camera, the HUD and the end panels.</summary>
+    public sealed class Parts
+    {
+        public BattleManager Battle;
+        public GameObject Canvas, Zombie, VictoryPanel;
+        public List<GameObject> Hud;
+    }
+
+    public static Parts Compose(params Item[] moreItems)
+    {
         // The host fixes the dice, so the battle plays the same however the scene is reached (the sample input counts on it).
         Random.InitState(6);
 
@@ -18,7 +53,7 @@ public static class BattleScene
         var player = Kit.Obj("Player");
         var canvas = Kit.Ui("Canvas", null, typeof(Canvas));
 
-        // The player: stats, brain, a weapon asset granting a card, and two items.
+        // The player: stats, brain, a weapon asset granting a card, two items and any more the scene gives.
         var sword = Kit.Asset<Weapon>("Sword",
             "_cardName", "Sword",
             "_cardDescription", "1d6 + strength physical damage",
@@ -44,7 +79,7 @@ public static class BattleScene
             "_stats", new Stats(30, 3, 2, 3, 1, 0),
             "_brain", player.AddComponent<PlayerBrain>(),
             "_weapon", Kit.Asset<EquippableWeapon>("Hero Sword", "_grantedCards", new List<PlayableCard> { sword }),
-            "_items", new List<Item> { healthPotion, manaPotion });
+            "_items", new Item[] { healthPotion, manaPotion }.Concat(moreItems).ToList());
 
         // The zombie prefab: its stats panel travels with it, so it points at its own character.
         var claws = Kit.Asset<Weapon>("Claws",
@@ -62,7 +97,6 @@ public static class BattleScene
             "_weapon", Kit.Asset<EquippableWeapon>("Zombie Claws", "_grantedCards", new List<PlayableCard> { claws }),
             "_items", new List<Item> { rottenMeat });
         StatsPanel("Zombie", zombie.transform, zombieCharacter);
-        var spawner = Kit.Add<EnemySpawner>(Kit.Obj("EnemySpawner"), "_enemyPrefabs", new List<GameObject> { zombie });
 
         Kit.Add<CameraShaker>(Kit.Obj("Main Camera", null, typeof(Camera)), "_playerCharacter", playerCharacter);
 
@@ -85,8 +119,6 @@ public static class BattleScene
             "_costText", Kit.Text("Tooltip Cost", tooltip.transform));
         tooltip.SetActive(false);
 
-        var boss = Kit.Image("Boss", canvas.transform, Kit.Sprite("evvalix_boss"));
-
         var victoryPanel = Kit.Ui("Victory Panel", canvas.transform);
         var loader = victoryPanel.AddComponent<SimpleSceneLoader>();
         Kit.Text("Victory Title", victoryPanel.transform, "Victory!");
@@ -100,33 +132,23 @@ public static class BattleScene
         var battle = battleObject.AddComponent<BattleManager>();
         var endTurn = Kit.Button("End Turn", canvas.transform, "End Turn", battle.OnClickEndTurn);
         Kit.Set(battle,
-            "startOnSceneLoad", false,
             "_battleInfoText", info,
             "_endTurnButton", endTurn,
             "_playerHandGroup", hand.GetComponent<CanvasGroup>(),
-            "_gameOverPanel", gameOver,
-            // The victory panel comes after the outro dialogue, which its controller shows.
-            "useDefaultVictoryFlow", false);
+            "_victoryPanel", victoryPanel,
+            "_gameOverPanel", gameOver);
 
-        var hud = new List<GameObject> { info.gameObject, hand, endTurn.gameObject, playerStats };
-
-        GameObject intro = Kit.Obj("Battle Intro");
-        Kit.Add<Evvalix_BattleIntroDialogueController>(intro,
-            "battleManager", battle,
-            "enemySpawner", spawner,
-            "dialogueTrigger", Kit.Add<DialogueTrigger>(intro, "nodeName", "BattleIntro"),
-            "bossImage", boss,
-            "hudObjectsToHide", hud);
-
-        GameObject outro = Kit.Obj("Battle Victory");
-        Kit.Add<Evvalix_BattleVictoryDialogueController>(outro,
-            "battleManager", battle,
-            "dialogueTrigger", Kit.Add<DialogueTrigger>(outro, "nodeName", "BattleVictory"),
-            "victoryPanel", victoryPanel,
-            "hudObjectsToHide", new List<GameObject>(hud));
+        return new Parts
+        {
+            Battle = battle,
+            Canvas = canvas,
+            Zombie = zombie,
+            VictoryPanel = victoryPanel,
+            Hud = new List<GameObject> { info.gameObject, hand, endTurn.gameObject, playerStats },
+        };
     }
 
-    private static GameObject StatsPanel(string side, Transform parent, Character character)
+    public static GameObject StatsPanel(string side, Transform parent, Character character)
     {
         GameObject panel = Kit.Ui(side + " Stats", parent);
         Kit.Add<BaseStatsPanelUI>(panel,

@@ -11,6 +11,7 @@ public static class Scenes
         Engine.RegisterScene("Novella", NovellaScene.Build);
         Engine.RegisterScene("Story", StoryScene.Build);
         Engine.RegisterScene("Battle", BattleScene.Build);
+        Engine.RegisterScene("Tutorial", TutorialScene.Build);
         Engine.RegisterScene("Gameplay", GameplayScene.Build);
     }
 }
