@@ -36,7 +36,7 @@ public static class BattleScene
             "hudObjectsToHide", new List<GameObject>(parts.Hud));
     }
 
-    /// <summary>What the battle scenes share: the player as above (with any more items), the zombie prefab, the camera, the HUD and the end panels.</summary>
+    /// <summary>What the battle scenes share: the battle manager, the player (with any more items), the zombie prefab, the camera, the HUD and the end panels.</summary>
     public sealed class Parts
     {
         public BattleManager Battle;

@@ -22,6 +22,7 @@ public static class TutorialScene
             "_staminaRestoreAmount", 1);
         BattleScene.Parts parts = BattleScene.Compose(elixir);
         Kit.Set(parts.Battle, "startOnSceneLoad", true, "_tutorialMode", true);
+        // The zombie stands in the scene from the start, as the battle starts on load.
         Object.Instantiate(parts.Zombie);
 
         var stick = Kit.Asset<Weapon>("Stick",
