@@ -123,8 +123,8 @@ public class AudioManager : BaseManager<AudioManager>
         if (soundToPlay == null)
             return;
 
-        // Если уже играет та же самая мелодия — не прерываем её
-        if (_musicSource.clip == soundToPlay.clip && _musicSource.isPlaying)
+        // Если уже играет та же самая мелодия — не прерываем её (если она не затухает)
+        if (_musicSource.clip == soundToPlay.clip && _musicSource.isPlaying && !_isFadingOut)
         {
             return;
         }
@@ -268,7 +268,7 @@ public class AudioManager : BaseManager<AudioManager>
     /// </summary>
     public void SaveMusicVolume()
     {
-        _save.SaveMusicVolume(_musicSource.volume);
+        _save.SaveMusicVolume(_currentMusicVolume);
     }
 
     /// <summary>
@@ -276,7 +276,7 @@ public class AudioManager : BaseManager<AudioManager>
     /// </summary>
     public void SaveSFXVolume()
     {
-        _save.SaveSFXVolume(_sfxSource.volume);
+        _save.SaveSFXVolume(_currentSFXVolume);
     }
 
     /// <summary>

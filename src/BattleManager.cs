@@ -39,7 +39,7 @@ public class BattleManager : MonoBehaviour
     public event Action BattleLost;
 
     // Свойства для доступа к событиям из других классов (например, UI кнопки)
-    public Character CurrentActiveCharacter => _turnOrder.Count > 0 && _currentIndex < _turnOrder.Count ? _turnOrder[_currentIndex] : null;
+    public Character CurrentActiveCharacter => _currentIndex >= 0 && _currentIndex < _turnOrder.Count ? _turnOrder[_currentIndex] : null;
     public bool UseDefaultVictoryFlow => useDefaultVictoryFlow;
     public bool UseDefaultDefeatFlow => useDefaultDefeatFlow;
     public bool IsBattleEnded => _battleEnded;
@@ -90,6 +90,9 @@ public class BattleManager : MonoBehaviour
         ClearTurnOrderSubscriptions();
         RefreshCharactersFromScene();
         _battleEnded = false;
+        _currentIndex = 0;
+        _roundCount = 1;
+        if (_playerHandGroup != null) _playerHandGroup.interactable = true;
         if (_endScreenRoutine != null)
         {
             StopCoroutine(_endScreenRoutine);
@@ -135,7 +138,7 @@ public class BattleManager : MonoBehaviour
         if (CheckBattleResults()) return; // Если бой кончился - выходим
 
         // Гарантия цикла
-        if (_currentIndex >= _turnOrder.Count) _currentIndex = 0;
+        if (_currentIndex < 0 || _currentIndex >= _turnOrder.Count) _currentIndex = 0;
 
         Character currentChar = _turnOrder[_currentIndex];
 
@@ -227,8 +230,9 @@ public class BattleManager : MonoBehaviour
 
         // Removing an entry at or before the current one moves the list left by one, so the index
         // moves back to keep pointing at the same character. For example, if the current index is
-        // 2 and index 0 dies, it becomes 1.
-        if (deadIndex <= _currentIndex && _currentIndex > 0)
+        // 2 and index 0 dies, it becomes 1; if the current character at 0 dies, it becomes -1,
+        // so that EndTurn moves on to the character now at 0.
+        if (deadIndex <= _currentIndex)
         {
             _currentIndex--;
         }

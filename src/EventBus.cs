@@ -33,18 +33,20 @@ public class EventBus
 
         if (_events.ContainsKey(type))
         {
-            if (_events[type] is Action<T> action)
+            if (_events[type] is Action<T> actions)
             {
-                MonoBehaviour target = action.Target as MonoBehaviour;
-                // Catches a destroyed Unity object: the C# reference exists but Unity equality
-                // reports null. Only the last subscriber in the chain is checked, and if it is
-                // destroyed the whole call is skipped.
-                if (target != null && target == null)
+                foreach (Action<T> action in actions.GetInvocationList())
                 {
-                    return;
-                }
+                    MonoBehaviour target = action.Target as MonoBehaviour;
+                    // Catches a destroyed Unity object: the C# reference exists but Unity equality
+                    // reports null. Each subscriber is checked, and only a destroyed one is skipped.
+                    if (target is not null && target == null)
+                    {
+                        continue;
+                    }
 
-                action.Invoke(signal);
+                    action.Invoke(signal);
+                }
             }
         }
     }

@@ -101,11 +101,11 @@ public class LanguageManager : BaseManager<LanguageManager>
     /// </summary>
     public void SwitchLanguage(string language)
     {
-        // Unlike PreviewLanguage, this neither normalises the code nor updates _savedLanguage, so
-        // the saved field can fall behind the file.
+        // Unlike PreviewLanguage, this does not normalise the code; the saved field follows the file.
         if (language != _currentLanguage)
         {
             _currentLanguage = language;
+            _savedLanguage = language;
             _save.SaveLanguage(language);
             _eventBus.Invoke(new LanguageChangedSignal(_currentLanguage));
         }
@@ -146,7 +146,9 @@ public class LanguageManager : BaseManager<LanguageManager>
     /// </summary>
     public void SetUseOriginalNames(bool value)
     {
-        // Writes to disk straight away but leaves both the current and saved fields unchanged.
+        // Writes to disk straight away and brings the current and saved fields into line with it.
+        _currentUseOriginalNames = value;
+        _savedUseOriginalNames = value;
         if (_save != null)
         {
             _save.SaveUseOriginalNames(value);

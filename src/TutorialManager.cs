@@ -86,8 +86,10 @@ public class TutorialManager : MonoBehaviour
 
     IEnumerator AutoAdvanceAfterDelay(float delay)
     {
+        // A step already left through the Next button is not advanced a second time.
+        int stepIndex = _currentStepIndex;
         yield return new WaitForSeconds(delay);
-        NextStep();
+        if (_currentStepIndex == stepIndex) NextStep();
     }
 
     void OnActionPerformed(TutorialAction action)

@@ -28,7 +28,7 @@ public class AudioTests : GameTest
         audio.PlayMusic("music_MainMenuTheme");
         audio.StopMusic();
         Engine.RunSeconds(0.5f);
-        audio.PlayMusic("music_MainMenuTheme_2");   // a new track cancels the fade at full volume
+        audio.PlayMusic("music_MainMenuTheme");     // asked for again, the fading track plays on at full volume
         Engine.RunSeconds(1f);
         Assert.True(Managers.Music.isPlaying);
         Assert.Equal(0.18f, Managers.Music.volume, 3);

@@ -95,6 +95,26 @@ public class BattleTests : DialogueTest
         Assert.Equal("Ход 2: <color=#5AC8FF>Hero</color>", Info.text);
     }
 
+    [Fact]
+    public void ARestartedBattleBeginsAtTheFirstTurnOfRoundOneWithTheHandUsable()
+    {
+        Character dummy = null;
+        Compose(() => dummy = Cards.Fighter("Dummy", new Stats(10, 0, 0, 200, 0, 0), typeof(TempBrain), new PlayableCard[0]));
+        Engine.RunSeconds(2.1f);
+        Engine.Click("End Turn");
+        Engine.RunSeconds(7f);
+        Assert.Equal("Ход 2: <color=#5AC8FF>Hero</color>", Info.text);
+        Zombie.TakeDamage(99, DamageType.Pure);
+        Assert.Equal("won", Events.Last());
+
+        Cards.Fighter("Zombie 2", new Stats(20, 2, 1, 0, 0, 0), typeof(ZombieBrain), new PlayableCard[0]);
+        Battle.StartBattle();
+
+        Assert.Same(dummy, Battle.CurrentActiveCharacter);
+        Assert.Equal("Ход 1: <color=#FF5A5A>Dummy</color>", Info.text);
+        Assert.True(Hand.interactable);
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
@@ -255,7 +275,7 @@ public class BattleTests : DialogueTest
             next.AddComponent<Button>().onClick.AddListener(tutorial.OnNextButtonClick);
             Cards.Set(tutorial, "_tutorialPanel", panel, "_tutorialText", Child(panel, "Text").AddComponent<TextMeshProUGUI>(), "_steps", new List<TutorialStep>
             {
-                new TutorialStep { message = "Welcome" },
+                new TutorialStep { message = "Welcome", autoAdvanceDelay = 1f },
                 new TutorialStep { message = "End your turn", waitForAction = TutorialAction.EndTurnButton, autoAdvanceDelay = 1f },
                 new TutorialStep { message = "The enemy waits", autoAdvanceDelay = 1f },
             });

@@ -116,6 +116,20 @@ public class LanguageTests : GameTest
         bus.Unsubscribe(first);
         bus.Invoke(new LanguageChangedSignal("ru"));
         Assert.Equal(new[] { "first en", "second en", "second ru" }, got);
+
+        var gone = new GameObject("Gone").AddComponent<Listener>();
+        bus.Subscribe<LanguageChangedSignal>(gone.Hear);
+        UnityEngine.Object.Destroy(gone);
+        Engine.Step();
+        bus.Invoke(new LanguageChangedSignal("be"));
+        Assert.Equal("second be", got[got.Count - 1]);
+        Assert.Empty(gone.Got);
+    }
+
+    private class Listener : MonoBehaviour
+    {
+        public readonly List<string> Got = new List<string>();
+        public void Hear(LanguageChangedSignal signal) => Got.Add(signal.Language);
     }
 
     private static TextMeshProUGUI Text(string name, bool isOriginalName, params string[] entries)
