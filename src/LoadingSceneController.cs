@@ -11,17 +11,17 @@ public class LoadingSceneController : MonoBehaviour
     [SerializeField] private Slider _loadingSlider;
     [SerializeField] private float _loadingTime = 2f;
 
-    private AudioManager _auodioManager;
+    private AudioManager _audioManager;
 
     private void Awake()
     {
         _fadeScreen = BaseManager<FadeScreen>.Instance;
-        _auodioManager = BaseManager<AudioManager>.Instance;
+        _audioManager = BaseManager<AudioManager>.Instance;
     }
 
     private void Start()
     {
-        _auodioManager.StopMusic();
+        _audioManager.StopMusic();
         _loadingSlider.value = 0;
         StartCoroutine(LoadingScene());
     }

@@ -4,18 +4,18 @@ public class MainMenuSceneController : MonoBehaviour
 {
     private FadeScreen _fadeScreen;
 
-    private AudioManager _auodioManager;
+    private AudioManager _audioManager;
 
     private void Awake()
     {
         _fadeScreen = BaseManager<FadeScreen>.Instance;
-        _auodioManager = BaseManager<AudioManager>.Instance;
+        _audioManager = BaseManager<AudioManager>.Instance;
     }
 
     private void Start()
     {
         // Starts the menu track, then fades in without waiting for it.
-        _auodioManager.PlayMusic("music_MainMenuTheme_2");
+        _audioManager.PlayMusic("music_MainMenuTheme_2");
         StartCoroutine(_fadeScreen.FadeIn());
     }
 }

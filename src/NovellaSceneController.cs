@@ -10,14 +10,14 @@ public class NovellaSceneController : MonoBehaviour
 
     [Space]
     private FadeScreen _fadeScreen;
-    private AudioManager _auodioManager;
+    private AudioManager _audioManager;
 
     private bool _dialogSkipped = false;
 
     private void Awake()
     {
         _fadeScreen = BaseManager<FadeScreen>.Instance;
-        _auodioManager = BaseManager<AudioManager>.Instance;
+        _audioManager = BaseManager<AudioManager>.Instance;
     }
 
     private void Start()
@@ -32,13 +32,13 @@ public class NovellaSceneController : MonoBehaviour
     {
         // Fixed timing in seconds: 2 s, then 3 s, then 5 s pass before the panel and music start.
         yield return new WaitForSeconds(2f);
-        _auodioManager.PlaySFX("sfx_door_close");
+        _audioManager.PlaySFX("sfx_door_close");
 
         yield return new WaitForSeconds(3f);
-        _auodioManager.PlaySFX("sfx_dangeon_steps");
+        _audioManager.PlaySFX("sfx_dangeon_steps");
 
         yield return new WaitForSeconds(5f);
-        _auodioManager.PlayMusic("music_MainMenuTheme");
+        _audioManager.PlayMusic("music_MainMenuTheme");
         _novellaController.ShowPanel();
         
         // Not awaited: the fade runs alongside the 1 s wait that follows.
@@ -52,14 +52,14 @@ public class NovellaSceneController : MonoBehaviour
         _novellaController.NextBg();
 
         yield return new WaitForSeconds(1f);
-        _auodioManager.PlaySFX("sfx_evil_laughter");
+        _audioManager.PlaySFX("sfx_evil_laughter");
 
         yield return new WaitForSeconds(6f);
 
         // The fade and music stop overlap; the 2 s wait before LoadScene gives the fade time to
         // finish.
         StartCoroutine(_fadeScreen.FadeOut());
-        _auodioManager.StopMusic();
+        _audioManager.StopMusic();
 
         yield return new WaitForSeconds(2f);
         SceneManager.LoadScene(_nextScene);
