@@ -6,7 +6,7 @@ public class GameplaySceneController : MonoBehaviour
 
     private void Start()
     {
-        _fadeScreen = BaseManager<FadeScreen>.Instance;
+        _fadeScreen = FadeScreen.Instance;
 
         // Fades in from whatever state the persistent FadeScreen was left in by the previous
         // scene.

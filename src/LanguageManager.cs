@@ -22,7 +22,7 @@ public class LanguageManager : BaseManager<LanguageManager>
 
     protected override void Setup()
     {
-        _gameManager = BaseManager<GameManager>.Instance;
+        _gameManager = GameManager.Instance;
         _eventBus = _gameManager.EventBus;
         LoadLanguage();
     }
@@ -32,7 +32,7 @@ public class LanguageManager : BaseManager<LanguageManager>
     /// </summary>
     private void LoadLanguage()
     {
-        _save = BaseManager<SaveSettingsManager>.Instance;
+        _save = SaveSettingsManager.Instance;
 
         string currentLanguage = _save.GetLanguage();
 

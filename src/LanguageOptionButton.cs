@@ -15,8 +15,8 @@ public class LanguageOptionButton : MonoBehaviour
 
     private void Awake()
     {
-        _eventBus = BaseManager<GameManager>.Instance.EventBus;
-        _languageManager = BaseManager<LanguageManager>.Instance;
+        _eventBus = GameManager.Instance.EventBus;
+        _languageManager = LanguageManager.Instance;
     }
 
     /// <summary>

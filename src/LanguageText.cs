@@ -19,12 +19,12 @@ public class LanguageText : MonoBehaviour
 
         // Checked for null so the text can still live in a scene without a GameManager; it then
         // shows only the language current when it was enabled.
-        if (BaseManager<GameManager>.Instance != null)
+        if (GameManager.Instance != null)
         {
-            _eventBus = BaseManager<GameManager>.Instance.EventBus;
+            _eventBus = GameManager.Instance.EventBus;
         }
 
-        _languageManager = BaseManager<LanguageManager>.Instance;
+        _languageManager = LanguageManager.Instance;
     }
 
     private void OnEnable()

@@ -15,8 +15,8 @@ public class LoadingSceneController : MonoBehaviour
 
     private void Awake()
     {
-        _fadeScreen = BaseManager<FadeScreen>.Instance;
-        _audioManager = BaseManager<AudioManager>.Instance;
+        _fadeScreen = FadeScreen.Instance;
+        _audioManager = AudioManager.Instance;
     }
 
     private void Start()

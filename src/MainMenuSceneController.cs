@@ -8,8 +8,8 @@ public class MainMenuSceneController : MonoBehaviour
 
     private void Awake()
     {
-        _fadeScreen = BaseManager<FadeScreen>.Instance;
-        _audioManager = BaseManager<AudioManager>.Instance;
+        _fadeScreen = FadeScreen.Instance;
+        _audioManager = AudioManager.Instance;
     }
 
     private void Start()
