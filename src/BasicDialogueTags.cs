@@ -103,9 +103,9 @@ public class BasicDialogueTags : YarnCommandProviderBehaviour
 
         if (boundTagProcessor != null)
         {
-            boundTagProcessor.RegisterTag("continue", new YarnTagProcessor.TagHandler(HandleContinue));
-            boundTagProcessor.RegisterTag("hold", new YarnTagProcessor.TagHandler(HandleHold));
-            boundTagProcessor.OnLineStarted += new Action(HandleLineStarted);
+            boundTagProcessor.RegisterTag("continue", HandleContinue);
+            boundTagProcessor.RegisterTag("hold", HandleHold);
+            boundTagProcessor.OnLineStarted += HandleLineStarted;
         }
         else
         {
@@ -127,9 +127,9 @@ public class BasicDialogueTags : YarnCommandProviderBehaviour
     {
         if (boundTagProcessor != null)
         {
-            boundTagProcessor.UnregisterTag("continue", new YarnTagProcessor.TagHandler(HandleContinue));
-            boundTagProcessor.UnregisterTag("hold", new YarnTagProcessor.TagHandler(HandleHold));
-            boundTagProcessor.OnLineStarted -= new Action(HandleLineStarted);
+            boundTagProcessor.UnregisterTag("continue", HandleContinue);
+            boundTagProcessor.UnregisterTag("hold", HandleHold);
+            boundTagProcessor.OnLineStarted -= HandleLineStarted;
             boundTagProcessor = null;
         }
 
@@ -149,7 +149,7 @@ public class BasicDialogueTags : YarnCommandProviderBehaviour
         }
 
         // Guarded by the flag so repeated waits add only one InstanceReady handler.
-        DialogueSystem.InstanceReady += new Action<DialogueSystem>(HandleDialogueSystemReady);
+        DialogueSystem.InstanceReady += HandleDialogueSystemReady;
         isWaitingForDialogueSystemBindings = true;
     }
 
@@ -160,7 +160,7 @@ public class BasicDialogueTags : YarnCommandProviderBehaviour
             return;
         }
 
-        DialogueSystem.InstanceReady -= new Action<DialogueSystem>(HandleDialogueSystemReady);
+        DialogueSystem.InstanceReady -= HandleDialogueSystemReady;
         isWaitingForDialogueSystemBindings = false;
     }
 
