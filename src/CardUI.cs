@@ -152,8 +152,7 @@ public class CardUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, 
                 TooltipManager.Instance.HideCardTooltip();
             }
 
-            Character[] targetsArray = new Character[] { target };
-            _cardData.Play(_caster, targetsArray);
+            _cardData.Play(_caster, new Character[] { target });
             battle.OnCardUsed(_cardData);
 
             Debug.Log($"Карта {_cardData.CardName} активирована!");

@@ -36,8 +36,7 @@ public class LanguageText : MonoBehaviour
 
         if (_languageManager != null)
         {
-            string currentLanguage = _languageManager.GetCurrentLanguage();
-            SetLanguage(currentLanguage);
+            SetLanguage(_languageManager.GetCurrentLanguage());
         }
     }
 
@@ -51,8 +50,7 @@ public class LanguageText : MonoBehaviour
 
     private void OnLanguageChanged(LanguageChangedSignal signal)
     {
-        string newLanguage = signal.Language;
-        SetLanguage(newLanguage);
+        SetLanguage(signal.Language);
     }
 
     private void SetLanguage(string code)
@@ -85,8 +83,6 @@ public class LanguageText : MonoBehaviour
         {
             _text.text = _language[0].text;
         }
-
-        return;
     }
 
     /// <summary>

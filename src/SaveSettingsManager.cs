@@ -90,8 +90,7 @@ public class SaveSettingsManager : BaseManager<SaveSettingsManager>
 
     public string GetLanguage()
     {
-        string language = _settings.language.ToLower();
-        return language;
+        return _settings.language.ToLower();
     }
 }
 

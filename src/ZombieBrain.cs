@@ -14,7 +14,7 @@ public class ZombieBrain : Brain
         // Проверяем свое здоровье
         if (owner.Stats.CurrentHealth < owner.Stats.Health * 0.3f)
         {
-            var healItem = owner.CombatDeck.Find(c => c is HealthItem) as Item;
+            var healItem = owner.CombatDeck.Find(c => c is HealthItem);
             if (healItem != null && healItem.CanPlay(owner))
             {
                 healItem.Play(owner, new Character[] { owner });
