@@ -17,11 +17,11 @@ public class TempBrain : Brain
         if (target != null)
         {
             // Only the first card in the deck is tried, whatever its type.
-            var weapon = owner.CombatDeck.FirstOrDefault();
-            if (weapon != null && weapon.CanPlay(owner))
+            var card = owner.CombatDeck.FirstOrDefault();
+            if (card != null && card.CanPlay(owner))
             {
-                Debug.Log($"{owner.CharacterName} использует {weapon.name} против {target.CharacterName}!");
-                weapon.Play(owner, new Character[] { target });
+                Debug.Log($"{owner.CharacterName} использует {card.name} против {target.CharacterName}!");
+                card.Play(owner, new Character[] { target });
                 yield return new WaitForSeconds(1.0f);
             }
         }
