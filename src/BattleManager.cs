@@ -153,7 +153,7 @@ public class BattleManager : MonoBehaviour
             _playerHandGroup.alpha = isPlayerTurn ? 1f : 0.5f;
         }
 
-        // 2. УПРАВЛЕНИЕ КНОПКОЙ (Остается старым)
+        // 2. УПРАВЛЕНИЕ КНОПКОЙ
         if (_endTurnButton != null)
         {
             bool isPlayerTurn = currentChar.Brain is PlayerBrain;
